@@ -309,6 +309,7 @@ namespace torneTec.PlatformManagement.Platforms
                         try
                         {
                             platformAccess.RestartDSP(timeout);
+                            ok = true;
                         }
                         catch (ClibAccessException errEx)
                         {
@@ -317,8 +318,8 @@ namespace torneTec.PlatformManagement.Platforms
                     }
                 }
             }
-            // The boot-state wait runs only after a successful loader start. A timeout of 0 or
-            // less skips the wait and returns the loader result directly.
+            // The boot-state wait runs only after a successful loader start or restart. A timeout
+            // of 0 or less skips the wait and returns that result directly.
             if (ok)
             {
                 if (timeout > 0)
