@@ -343,10 +343,8 @@ namespace torneTec.InterfaceDefinitions.PlatformManagement.ClibAccess
         public void Dispose()
         {
             if (lockCount > 0)
-            {
-                lockCount = 1;
-                UnlockBoard();
-            }
+                board.LockOwner = null;
+            lockCount = 0;
             closed = true;
         }
     }
