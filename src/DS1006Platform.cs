@@ -249,12 +249,17 @@ namespace torneTec.PlatformManagement.Platforms
             try
             {
                 // The board lock is taken after unlocking the program and released once the loader
-                // has started the hardware check loop. If the loop fails, the exception leaves the
-                // board locked.
+                // has started the hardware check loop, also when the loop fails.
                 clibAccess.UnlockProgram();
                 clibAccess.LockBoard();
-                loader.StartHardwareCheckLoop();
-                clibAccess.UnlockBoard();
+                try
+                {
+                    loader.StartHardwareCheckLoop();
+                }
+                finally
+                {
+                    clibAccess.UnlockBoard();
+                }
             }
             catch
             {
