@@ -337,8 +337,7 @@ namespace torneTec.PlatformManagement.Platforms
                 //mc-info could not be constructed, e.g. no current core number
                 if (index != -1)
                 {
-                    // The mc-system number is the position of the system in the shared list, so it
-                    // can change for later boards when an earlier system is removed in Dispose.
+                    // The mc-system number is the position of the system in the shared list.
                     mcSystemNumber = index;
                 }
             }
@@ -476,14 +475,15 @@ namespace torneTec.PlatformManagement.Platforms
             if (disposing)
             {
                 List<IEnumerable<int>> systemInfos;
-                // This board's system entry is removed from the shared static table. Other cores
-                // of the same system then no longer find that entry.
+                // This board's port is removed from its system's entry in the shared static table.
+                // The entry keeps its place, so the system numbers of the other entries stay valid
+                // and the other cores of the same system still find it.
                 if (s_mcInfo.TryGetValue(ConnectionTypeInternal, out systemInfos))
                 {
                     int index = systemInfos.FindIndex(x => x.Contains(PortAddressInternal));
                     if (index != -1)
                     {
-                        systemInfos.RemoveAt(index);
+                        systemInfos[index] = systemInfos[index].Where(port => port != PortAddressInternal).ToList();
                     }
                 }
                 //callback for destroying the IO-Boards

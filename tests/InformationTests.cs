@@ -95,7 +95,7 @@ namespace DS1006PlatformTests
         }
 
         [Fact]
-        public void MulticoreBoards_CoresOfOneBoardShareASystemNumberReleasedOnDispose()
+        public void MulticoreBoards_CoresOfOneBoardShareASystemNumberThatOutlivesADisposedCore()
         {
             Bench[] boardA = Enumerable.Range(0, 3).Select(core => new Bench(b => b.McInformation = new ClibMcInformation(core, 3, 3), 0x300 + 16 * core)).ToArray();
             Bench boardB = new Bench(b => b.McInformation = new ClibMcInformation(0, 2, 2), 0x400);
@@ -111,7 +111,7 @@ namespace DS1006PlatformTests
                 using (DS1006Platform again = new DS1006Platform(boardA[1].Info, "Again"))
                 {
                     again.Create(new FeatureManager(), null);
-                    Assert.NotEqual(system, again.GetPlatformInformation(PlatformInformation.SystemNumber));
+                    Assert.Equal(system, again.GetPlatformInformation(PlatformInformation.SystemNumber));
                 }
             }
             finally
