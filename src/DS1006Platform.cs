@@ -821,9 +821,8 @@ namespace torneTec.PlatformManagement.Platforms
 
             using (new ProgressHelper((isMpCallRunning) => { mpCallRunning = isMpCallRunning; }))
             {
-                // If the download manager could not be created, the cast yields null and this call
-                // throws.
-                returnValue = (base.DownloadManagerInternal as DS1006DownloadManager).WaitForHardwareCheckLoop(timeout);
+                // If the download manager could not be created, the result stays false.
+                returnValue = (base.DownloadManagerInternal != null && (base.DownloadManagerInternal as DS1006DownloadManager).WaitForHardwareCheckLoop(timeout));
             }
 
             return returnValue;
@@ -869,8 +868,8 @@ namespace torneTec.PlatformManagement.Platforms
             {
                 base.DownloadManagerInternal = NewDownloadManager();
             }
-            // There is no null check here. A missing download manager throws.
-            return (DownloadManagerInternal as DS1006DownloadManager).IsMemberApplicationTerminated();
+            // A missing download manager gives false, as it does without clib access.
+            return (DownloadManagerInternal != null && (DownloadManagerInternal as DS1006DownloadManager).IsMemberApplicationTerminated());
         }
 
         void IMultiprocessorMember.ResetIO()
@@ -879,7 +878,10 @@ namespace torneTec.PlatformManagement.Platforms
             {
                 base.DownloadManagerInternal = NewDownloadManager();
             }
-            (DownloadManagerInternal as DS1006DownloadManager).ResetIO();
+            if (DownloadManagerInternal != null)
+            {
+                (DownloadManagerInternal as DS1006DownloadManager).ResetIO();
+            }
         }
 
         protected override object NewAutomationFacade()
