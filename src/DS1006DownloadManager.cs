@@ -284,14 +284,14 @@ namespace torneTec.PlatformManagement.Platforms
         private bool StartHardwareCheckLoop(PlatformInterfaces.IPNGLoader loader, IClibPlatformAccess platformAccess, int timeout)
         {
             bool ok = false;
-            bool resetAnyway = true;
+            bool lockOk = true;
             // The lock here nests inside the caller's lock on the same access. Locking, and its
             // failure handling, happen per helper instance.
-            using (LockBoardHelper clibLoocHelper = new LockBoardHelper(platformAccess))
+            using (LockBoardHelper clibLockHelper = new LockBoardHelper(platformAccess))
             {
                 int error;
-                resetAnyway = clibLoocHelper.SafeLockBoard(out error);
-                if (!resetAnyway)
+                lockOk = clibLockHelper.SafeLockBoard(out error);
+                if (!lockOk)
                 {
                     if (error != 0)
                     {
