@@ -415,8 +415,7 @@ namespace torneTec.PlatformManagement.Platforms
                 // having no application.
                 try
                 {
-                    int appState = 0;
-                    appState = platformAccess.GetLoadedApplicationState();
+                    int appState = platformAccess.GetLoadedApplicationState();
                     // States above 1 count as terminated, and 0 and 1 do not. The summary maps
                     // this to Terminated or NotLoaded.
                     if (appState > 1)

@@ -207,8 +207,7 @@ namespace torneTec.PlatformManagement.Platforms
             IObjectFactory factory = FeatureManager as IObjectFactory;
             // The board index is passed so the loader addresses this board. If the feature manager
             // is not an IObjectFactory, the cast yields null and the call throws.
-            IPNGLoader loader = factory.CreateFromQualifiedName<IPNGLoader>(ObjectFactoryTypeNames.DS1006Loader, false, new object[] { BoardIndexInternal });
-            return loader;
+            return factory.CreateFromQualifiedName<IPNGLoader>(ObjectFactoryTypeNames.DS1006Loader, false, new object[] { BoardIndexInternal });
         }
 
         /// <summary>
@@ -230,7 +229,7 @@ namespace torneTec.PlatformManagement.Platforms
                 if (loader != null)
                 {
                     downloadMgt = new DS1006DownloadManager(loader, this, MessageWrapper,
-                                              new System.EventHandler<RtaLoadProgressEventArgs>(DownloadManager_DownloadProgressed),
+                                              DownloadManager_DownloadProgressed,
                                               clibPlatformAccess, clibAccessMgmt.DriverHandle);
 
                 }
@@ -430,8 +429,7 @@ namespace torneTec.PlatformManagement.Platforms
         {
             get
             {
-                IEnumerable<IIOBoard> result = ioPlatforms.Cast<IIOBoard>();
-                return result;
+                return ioPlatforms.Cast<IIOBoard>();
             }
         }
 
@@ -688,8 +686,7 @@ namespace torneTec.PlatformManagement.Platforms
         ///<returns>Interface of the newly created application</returns>
         public override IRealTimeApplication LoadRTApplication(string applicationFullPath, LoadOption options)
         {
-            IRealTimeApplication application = base.LoadRTApplication(applicationFullPath, options);
-            return application;
+            return base.LoadRTApplication(applicationFullPath, options);
         }
         #endregion
 
