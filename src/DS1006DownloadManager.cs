@@ -553,7 +553,7 @@ namespace torneTec.PlatformManagement.Platforms
                             }
                             finally
                             {
-                                // This runs even when LoadBoard threw, so UnlockBoard may be
+                                // This runs even when LockBoard threw, so UnlockBoard may be
                                 // called on a board that was never locked here.
                                 clibHelper.PlatformAccess.ClibAccess.UnlockBoard();
                                 progressInterface.Progressed -= handler;

@@ -143,7 +143,7 @@ namespace torneTec.PlatformManagement.Platforms
             bool res = base.Create(featureManager, configuration);
             if (res)
             {
-                //Title the ability to add IO-Boards to this platform
+                //Add the IO-Boards of this platform
                 ioPlatforms.AddRange(GetIOPlatforms());
             }
             return res;
@@ -186,7 +186,7 @@ namespace torneTec.PlatformManagement.Platforms
         {
             base.ConnectToHardware(runningState);
 
-            //Title the ability to add IO-Boards to this platform
+            //Add the IO-Boards of this platform
             ioPlatforms.AddRange(GetIOPlatforms());
 
             // Unlike in Register, the DS230x detection here runs whether or not any DS230x board
