@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DS1006PlatformTests
 {
-    /// <summary>Job 9: the automation objects.</summary>
+    /// <summary>The automation objects.</summary>
     public class AutomationTests
     {
         private static Bench FullBench()

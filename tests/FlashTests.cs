@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DS1006PlatformTests
 {
-    /// <summary>Job 7: clearing the flash and the menu commands.</summary>
+    /// <summary>Clearing the flash and the menu commands.</summary>
     public class FlashTests
     {
         [Fact]

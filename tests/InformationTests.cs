@@ -12,7 +12,7 @@ using Xunit;
 
 namespace DS1006PlatformTests
 {
-    /// <summary>Jobs 4 and 5: platform information and multicore information.</summary>
+    /// <summary>Platform information and multicore information.</summary>
     public class InformationTests
     {
         private class Extension : IPlatformObject

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DS1006PlatformTests
 {
-    /// <summary>Job 6: loading a real-time application.</summary>
+    /// <summary>Loading a real-time application.</summary>
     public class LoadTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DS1006PlatformTests
 {
-    /// <summary>Job 8: the multiprocessor member calls.</summary>
+    /// <summary>The multiprocessor member calls.</summary>
     public class MultiprocessorTests
     {
         [Fact]

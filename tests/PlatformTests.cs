@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DS1006PlatformTests
 {
-    /// <summary>Jobs 1 to 3: create, register, disconnect and connect.</summary>
+    /// <summary>Create, register, disconnect and connect.</summary>
     public class PlatformTests
     {
         [Fact]
